@@ -46,6 +46,7 @@ namespace xy.pdf.util.Tests
                 Assert.Equal(6, doc.PageCount);
                 Assert.Equal(new[] { "封面@0", " 正文@1", "  三@1", "   四@5", "B@2", " X1@2", "  X1.1@3", " X2@4", "C@5" }, Pdfs.Outlines(doc));
                 Assert.Equal("合并", doc.Info.Title);
+                Assert.Equal("张三", doc.Info.Author);
                 Assert.Equal("xy", doc.Info.Creator);
                 // the skipped first page has the watermark and JYM, every other page its page number too
                 Assert.Equal(new[] { 2, 3, 3, 3, 3, 3 }, doc.Pages.Cast<PdfPage>().Select(ShownStrings));

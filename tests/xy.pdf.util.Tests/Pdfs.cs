@@ -7,6 +7,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using xy.pdf.util;
+using Xunit;
+
+// DocFunc writes to Console.Out, which a test of getBookMark reads
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace xy.pdf.util.Tests
 {
@@ -32,6 +36,7 @@ namespace xy.pdf.util.Tests
             var path = Path.Combine(dir, name);
             using (var doc = new PdfDocument())
             {
+                doc.Info.Title = name;
                 for (int i = 0; i < pages; i++)
                 {
                     doc.AddPage().Rotate = rotations == null ? 0 : rotations[i];

@@ -87,8 +87,8 @@ namespace xy.pdf.util
                 else if ((int)page.Rotation == 90)
                 {
                     graph.TranslateTransform(page.Width / 2, page.Height / 2);
-                    graph.RotateTransform(90);
-                    graph.TranslateTransform(-page.Width / 2, -page.Height / 2);
+                    graph.RotateTransform(-90);
+                    graph.TranslateTransform(-page.Height / 2, -page.Width / 2);
                         
                     var w = page.Width.Point;
                     var h = page.Height.Point;
@@ -96,8 +96,8 @@ namespace xy.pdf.util
                 }else if((int)page.Rotation == 270)
                 {
                     graph.TranslateTransform(page.Width / 2, page.Height / 2);
-                    graph.RotateTransform(270);
-                    graph.TranslateTransform(-page.Width / 2, -page.Height / 2);
+                    graph.RotateTransform(90);
+                    graph.TranslateTransform(-page.Height / 2, -page.Width / 2);
                     var w = page.Width.Point;
                     var h = page.Height.Point;
                     graph.DrawString(txt, font, XBrushes.Black, new XRect(0, w-80, h, 80), XStringFormats.Center);
@@ -585,7 +585,7 @@ namespace xy.pdf.util
                     }
 
                     outputDocument.Info.Title = pdfparams.Title;
-                    outputDocument.Info.Author = pdfparams.Subject;
+                    outputDocument.Info.Author = pdfparams.Author;
                     outputDocument.Info.Creator = pdfparams.Creator;
 
                     // add security
