@@ -51,7 +51,7 @@ namespace xy.pdf.util.Tests
                 DocFunc.WritePageNo(byJob, "${pageNo}");
                 for (int i = 0; i < 4; i++)
                 {
-                    Assert.Equal(1, Pdfs.Operators(numbered.Pages[i]).Count(o => o.Name == "Tj"));
+                    Assert.Equal(1, Pdfs.ShownStrings(numbered.Pages[i]));
                     Assert.Equal(Transforms(byJob.Pages[i]), Transforms(numbered.Pages[i]));
                 }
             }
@@ -70,7 +70,7 @@ namespace xy.pdf.util.Tests
             {
                 Assert.Equal(new[] { "第一章@0", "第二章@3", " 2.1@4", " 2.2@5" }, Pdfs.Outlines(doc));
                 Assert.Equal(new[] { "测试文件123", "测试", "示例单位", "xy.pdf.util" }, new[] { doc.Info.Title, doc.Info.Subject, doc.Info.Author, doc.Info.Creator });
-                Assert.All(doc.Pages.Cast<PdfPage>(), p => Assert.Equal(2, Pdfs.Operators(p).Count(o => o.Name == "Tj")));
+                Assert.All(doc.Pages.Cast<PdfPage>(), p => Assert.Equal(2, Pdfs.ShownStrings(p)));
             }
         }
 

@@ -3,7 +3,6 @@ using PdfSharp.Pdf.IO;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using xy.mergepdf;
 using Xunit;
 
 namespace xy.pdf.util.Tests
@@ -18,11 +17,6 @@ namespace xy.pdf.util.Tests
         static string MergeFiles(params string[] files)
         {
             return "<MergeFiles>" + string.Concat(files.Select(f => "<filePath>" + f + "</filePath>")) + "</MergeFiles>";
-        }
-
-        static int ShownStrings(PdfPage page)
-        {
-            return Pdfs.Operators(page).Count(o => o.Name == "Tj");
         }
 
         [Fact]
@@ -49,7 +43,7 @@ namespace xy.pdf.util.Tests
                 Assert.Equal("张三", doc.Info.Author);
                 Assert.Equal("xy", doc.Info.Creator);
                 // the skipped first page has the watermark and JYM, every other page its page number too
-                Assert.Equal(new[] { 2, 3, 3, 3, 3, 3 }, doc.Pages.Cast<PdfPage>().Select(ShownStrings));
+                Assert.Equal(new[] { 2, 3, 3, 3, 3, 3 }, doc.Pages.Cast<PdfPage>().Select(Pdfs.ShownStrings));
             }
             // PWD is the owner password: the file is encrypted, and changing it takes that password
             Assert.ThrowsAny<System.Exception>(() => PdfReader.Open(outFile, PdfDocumentOpenMode.Modify).Dispose());

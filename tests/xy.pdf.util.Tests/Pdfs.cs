@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using xy.pdf.util;
 using Xunit;
 
 // DocFunc writes to Console.Out, which a test of getBookMark reads
@@ -55,12 +54,12 @@ namespace xy.pdf.util.Tests
         public static List<string> Outlines(PdfDocument doc)
         {
             var lines = new List<string>();
+            var pages = doc.Pages.Cast<PdfPage>().ToList();
             void Walk(PdfOutlineCollection outlines, int depth)
             {
                 foreach (var o in outlines)
                 {
-                    int page = doc.Pages.Cast<PdfPage>().ToList().IndexOf(o.DestinationPage);
-                    lines.Add(new string(' ', depth) + o.Title + "@" + page);
+                    lines.Add(new string(' ', depth) + o.Title + "@" + pages.IndexOf(o.DestinationPage));
                     Walk(o.Outlines, depth + 1);
                 }
             }
@@ -72,6 +71,12 @@ namespace xy.pdf.util.Tests
         public static List<COperator> Operators(PdfPage page)
         {
             return ContentReader.ReadContent(page).OfType<COperator>().ToList();
+        }
+
+        /// <summary>How many strings a page's content shows (Tj operators).</summary>
+        public static int ShownStrings(PdfPage page)
+        {
+            return Operators(page).Count(o => o.Name == "Tj");
         }
     }
 }
