@@ -72,6 +72,13 @@ namespace xy.pdf.util.Tests
                 Assert.Equal(new[] { "测试文件123", "测试", "示例单位", "xy.pdf.util" }, new[] { doc.Info.Title, doc.Info.Subject, doc.Info.Author, doc.Info.Creator });
                 Assert.All(doc.Pages.Cast<PdfPage>(), p => Assert.Equal(2, Pdfs.ShownStrings(p)));
             }
+
+            // a shorter source is still marked and saved, with the outlines its pages have
+            DocFunc.PdfWaterMark(Pdfs.Make(dir, "four.pdf", 4), dst);
+            using (var doc = PdfReader.Open(dst, PdfDocumentOpenMode.Import))
+            {
+                Assert.Equal(new[] { "第一章@0" }, Pdfs.Outlines(doc));
+            }
         }
 
         [Fact]

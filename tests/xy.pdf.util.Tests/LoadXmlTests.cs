@@ -31,14 +31,14 @@ namespace xy.pdf.util.Tests
             DocFunc.LoadXml(Job(outFile,
                 "Title='合并' Author='张三' Subject='合同' Creator='xy' JYM='J123' PWD='owner' waterMark='水印' pageNo='第${pageNo}页 共${TotalPage}页' skipPages='1'",
                 MergeFiles(a, b, c),
-                "<bookmark name='封面' pageNo='0'><bookmark name='正文' pageNo='1'><bookmark name='三' pageNo='1'><bookmark name='四' pageNo='5'/></bookmark></bookmark></bookmark>" +
+                "<bookmark name='封面' pageNo='0'><bookmark name='正文' ExtractFile='" + a + "'><bookmark name='三' pageNo='1'><bookmark name='四' pageNo='5'/></bookmark></bookmark></bookmark>" +
                 "<bookmark name='B' ExtractFile='" + b + "'/>" +
                 "<bookmark name='C' pageNo='0' ExtractFile='" + c + "'/>"));
 
             using (var doc = PdfReader.Open(outFile, PdfDocumentOpenMode.Import))
             {
                 Assert.Equal(6, doc.PageCount);
-                Assert.Equal(new[] { "封面@0", " 正文@1", "  三@1", "   四@5", "B@2", " X1@2", "  X1.1@3", " X2@4", "C@5" }, Pdfs.Outlines(doc));
+                Assert.Equal(new[] { "封面@0", " 正文@0", "  三@1", "   四@5", "B@2", " X1@2", "  X1.1@3", " X2@4", "C@5" }, Pdfs.Outlines(doc));
                 Assert.Equal("合并", doc.Info.Title);
                 Assert.Equal("张三", doc.Info.Author);
                 Assert.Equal("xy", doc.Info.Creator);

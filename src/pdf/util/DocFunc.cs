@@ -210,11 +210,15 @@ namespace xy.pdf.util
                 graph.DrawString(uuid, font, brush, new XPoint(
                         (page.Width - uuidSize.Width)  / 2, 
                         (page.Height - uuidSize.Height)  / 2 + 16), format);
+                graph.Dispose();
             }
             pdf.Outlines.Add("第一章", pdf.Pages[0]);
-            var olTwo=pdf.Outlines.Add("第二章", pdf.Pages[3]);
-            olTwo.Outlines.Add("2.1", pdf.Pages[4]);
-            olTwo.Outlines.Add("2.2", pdf.Pages[5]);
+            if (pdf.PageCount > 5)
+            {
+                var olTwo=pdf.Outlines.Add("第二章", pdf.Pages[3]);
+                olTwo.Outlines.Add("2.1", pdf.Pages[4]);
+                olTwo.Outlines.Add("2.2", pdf.Pages[5]);
+            }
             
             Console.WriteLine(string.Join(",",pdf.Outlines.Select(x=>x.Title)));
             pdf.Info.Title = "测试文件123";
@@ -335,7 +339,7 @@ namespace xy.pdf.util
                             {
                                 name = childBookMark1.Attributes["name"].Value,
                                 ExtractFile = childBookMark1.Attributes["ExtractFile"] != null ? childBookMark1.Attributes["ExtractFile"].Value : null,
-                                pageNo = int.Parse(childBookMark1.Attributes["pageNo"].Value)
+                                pageNo = int.Parse(childBookMark1.Attributes["pageNo"] != null ? childBookMark1.Attributes["pageNo"].Value : "0")
                             };
                             bm.child.Add(childBookMark1BM);
                             if(childBookMark1.HasChildNodes)
@@ -347,7 +351,7 @@ namespace xy.pdf.util
                                     {
                                         name = childBookMark2.Attributes["name"].Value,
                                         ExtractFile = childBookMark2.Attributes["ExtractFile"] != null ? childBookMark2.Attributes["ExtractFile"].Value : null,
-                                        pageNo = int.Parse(childBookMark2.Attributes["pageNo"].Value)
+                                        pageNo = int.Parse(childBookMark2.Attributes["pageNo"] != null ? childBookMark2.Attributes["pageNo"].Value : "0")
                                     };
                                     childBookMark1BM.child.Add(childBookMark2BM);
 
@@ -360,7 +364,7 @@ namespace xy.pdf.util
                                             {
                                                 name = childBookMark3.Attributes["name"].Value,
                                                 ExtractFile = childBookMark3.Attributes["ExtractFile"] != null ? childBookMark3.Attributes["ExtractFile"].Value : null,
-                                                pageNo = int.Parse(childBookMark3.Attributes["pageNo"].Value)
+                                                pageNo = int.Parse(childBookMark3.Attributes["pageNo"] != null ? childBookMark3.Attributes["pageNo"].Value : "0")
                                             };
                                             childBookMark2BM.child.Add(childBookMark3BM);
                                         }
@@ -586,6 +590,7 @@ namespace xy.pdf.util
 
                     outputDocument.Info.Title = pdfparams.Title;
                     outputDocument.Info.Author = pdfparams.Author;
+                    outputDocument.Info.Subject = pdfparams.Subject;
                     outputDocument.Info.Creator = pdfparams.Creator;
 
                     // add security
