@@ -421,13 +421,13 @@ namespace xy.pdf.util
                              
                             }
 
-                            var h = getBookMarkByExtractFile(bookMarks, file.filePath);
-                            if (h != null)
+                            var fileBookMark = getBookMarkByExtractFile(bookMarks, file.filePath);
+                            if (fileBookMark != null)
                             {
                                  
-                                if (h.child == null)
+                                if (fileBookMark.child == null)
                                 {
-                                    h.child = new List<BookMark>();
+                                    fileBookMark.child = new List<BookMark>();
                                 }
                                 foreach (PdfOutline item in inputDocument.Outlines)
                                 {
@@ -451,7 +451,7 @@ namespace xy.pdf.util
                                             }
                                         }
                                         bm.pageNo = pageNo;
-                                        h.child.Add(bm);
+                                        fileBookMark.child.Add(bm);
                                     }
 
                                     if (item.HasChildren)
