@@ -543,37 +543,37 @@ namespace xy.pdf.util
                                             if (childBM.child != null && childBM.child.Count > 0)
 
                                             {
-                                                foreach (var ch21 in childBM.child)
+                                                foreach (var grandChildBM in childBM.child)
                                                 {
-                                                    if (!string.IsNullOrEmpty(ch21.ExtractFile) && ch21.pageNo == 0)
+                                                    if (!string.IsNullOrEmpty(grandChildBM.ExtractFile) && grandChildBM.pageNo == 0)
                                                     {
-                                                        ch21.pageNo = getPageCount(pdfparams.MergeFiles, ch21.ExtractFile);
+                                                        grandChildBM.pageNo = getPageCount(pdfparams.MergeFiles, grandChildBM.ExtractFile);
                                                     }
-                                                    if (ch21.pageNo >= 0)
+                                                    if (grandChildBM.pageNo >= 0)
                                                     {
-                                                        if (ch21.pageNo >= outputDocument.PageCount)
+                                                        if (grandChildBM.pageNo >= outputDocument.PageCount)
                                                         {
-                                                            Console.WriteLine(string.Format("Warning: BookMark '{0}' pageNo {1} exceeds total pages {2}. Skipping bookmark.", ch21.name, ch21.pageNo, outputDocument.PageCount));
+                                                            Console.WriteLine(string.Format("Warning: BookMark '{0}' pageNo {1} exceeds total pages {2}. Skipping bookmark.", grandChildBM.name, grandChildBM.pageNo, outputDocument.PageCount));
                                                             continue;
                                                         }
 
-                                                        var l3 = l2.Outlines.Add(ch21.name, outputDocument.Pages[ch21.pageNo]);
-                                                        if (ch21.child != null && ch21.child.Count > 0)
+                                                        var l3 = l2.Outlines.Add(grandChildBM.name, outputDocument.Pages[grandChildBM.pageNo]);
+                                                        if (grandChildBM.child != null && grandChildBM.child.Count > 0)
                                                         {
-                                                            foreach (var ch31 in ch21.child)
+                                                            foreach (var greatGrandChildBM in grandChildBM.child)
                                                             {
-                                                                if (!string.IsNullOrEmpty(ch31.ExtractFile) && ch31.pageNo == 0)
+                                                                if (!string.IsNullOrEmpty(greatGrandChildBM.ExtractFile) && greatGrandChildBM.pageNo == 0)
                                                                 {
-                                                                    ch31.pageNo = getPageCount(pdfparams.MergeFiles, ch31.ExtractFile);
+                                                                    greatGrandChildBM.pageNo = getPageCount(pdfparams.MergeFiles, greatGrandChildBM.ExtractFile);
                                                                 }
-                                                                if (ch31.pageNo >= 0)
+                                                                if (greatGrandChildBM.pageNo >= 0)
                                                                 {
-                                                                    if (ch31.pageNo >= outputDocument.PageCount)
+                                                                    if (greatGrandChildBM.pageNo >= outputDocument.PageCount)
                                                                     {
-                                                                        Console.WriteLine(string.Format("Warning: BookMark '{0}' pageNo {1} exceeds total pages {2}. Skipping bookmark.", ch31.name, ch31.pageNo, outputDocument.PageCount));
+                                                                        Console.WriteLine(string.Format("Warning: BookMark '{0}' pageNo {1} exceeds total pages {2}. Skipping bookmark.", greatGrandChildBM.name, greatGrandChildBM.pageNo, outputDocument.PageCount));
                                                                         continue;
                                                                     }
-                                                                    l3.Outlines.Add(ch31.name, outputDocument.Pages[ch31.pageNo]);
+                                                                    l3.Outlines.Add(greatGrandChildBM.name, outputDocument.Pages[greatGrandChildBM.pageNo]);
                                                                 }
                                                             }
                                                         }
