@@ -632,18 +632,18 @@ namespace xy.pdf.util
 
         public static int getPageCount(List<MergeFile> pFiles, string ExtractFile)
         {
-            bool bYes = false;
+            bool found = false;
             int pageNo = 0;
             foreach(var file in pFiles)
             {
                 if(file.filePath == ExtractFile)
                 {
-                    bYes = true;
+                    found = true;
                     break;
                 }
                 pageNo += file.pageCount;
             }
-            if(!bYes)
+            if(!found)
             {
                 return -1; 
             }
